@@ -1,0 +1,7 @@
+namespace SolriTo.Graphics.Rendering
+{
+    public enum UpdateCompiledMeshOptions
+    {
+        None
+    }
+}
