@@ -132,6 +132,7 @@ namespace SolriTo.Graphics.Modeling {
 			
 			for (int i = 0; i < count; ++i) {
 				Material material = new Material();
+				material.m_model = model;
 				string[] line;
 				
 				reader.ReadLine();
@@ -144,6 +145,9 @@ namespace SolriTo.Graphics.Modeling {
 
 				line = reader.ReadLine().Split(' ');
 				material.m_specular = new float[]{float.Parse(line[0], NUMBER_FORMAT), float.Parse(line[1], NUMBER_FORMAT), float.Parse(line[2], NUMBER_FORMAT), float.Parse(line[3], NUMBER_FORMAT)};
+
+				// emissive
+				reader.ReadLine();
 
 				material.m_shininess = float.Parse(reader.ReadLine().Trim(), NUMBER_FORMAT);
 				material.m_opacity = float.Parse(reader.ReadLine().Trim(), NUMBER_FORMAT);
@@ -161,6 +165,7 @@ namespace SolriTo.Graphics.Modeling {
 			
 			for (int i = 0; i < count; ++i) {
 				Bone bone = new Bone();
+				bone.m_model = model;
 				string[] line;
 
 				//name
@@ -249,6 +254,7 @@ namespace SolriTo.Graphics.Modeling {
 				if (mesh.MaterialIndex == -1) {
 					if (index == -1) {
 						Material material = new Material();
+						material.m_model = model;
 						material.m_ambient = new float[]{0.7f, 0.7f, 0.7f, 1.0f};
 						material.m_diffuse = new float[]{0.8f, 0.8f, 0.8f, 1.0f};
 						material.m_specular = new float[]{0.2f, 0.2f, 0.2f, 1.0f};
