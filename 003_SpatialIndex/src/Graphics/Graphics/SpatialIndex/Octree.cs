@@ -193,15 +193,15 @@ namespace SolriTo.Graphics.SpatialIndex
 				bool delete = true;
 
 				foreach (OctreeNode n in node.ChildNodes)
-					if (n.Items.Count > 0)
+					if (n.Items.Count > 0 || n.ChildNodes != null)
 						delete = false;
 				if (delete)
-					node.Clear();
+					node.DeleteChilds();
 
 				node = node.ParentNode;
 			}
 
-			if (m_root.Items.Count == 0)
+			if (m_itemNodes.Count == 0)
 				m_root = null; 
 		}
 
@@ -318,7 +318,7 @@ namespace SolriTo.Graphics.SpatialIndex
 				if (m_itemEnumerator != null && m_itemEnumerator.MoveNext())
 				{
 					IOctreeItem item = m_itemEnumerator.Current as IOctreeItem;
-					if (item.BoundingBox.Intersect(m_queryBox))
+					if (m_queryBox == null || item.BoundingBox.Intersect(m_queryBox))
 					{
 						m_itemCount++;
 						return true;
