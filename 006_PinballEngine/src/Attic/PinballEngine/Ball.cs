@@ -191,9 +191,9 @@ namespace SolriTo.PinballEngine
 			{
 				if( unitTime < bestTime )
 				{
-					bestTime = unitTime/frameDistance;
-					bestPoint = this.m_position + m_velocity.Normalized()*unitTime;
-					bestNormal = (bestPoint - center).Normalized();
+					bestTime = unitTime;
+					bestNormal = (this.m_position + m_velocity.Normalized()*outputTime - center).Normalized();
+					bestPoint = center + bestNormal*radius;
 					return true;
 				}
 			}
