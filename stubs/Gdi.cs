@@ -95,6 +95,9 @@ namespace Tao.Platform.Windows
         public static bool SwapBuffers(IntPtr deviceContext)
         {
             Glx.glXSwapBuffers(Glx.Display, deviceContext);
+
+            // The frame is on the screen when SwapBuffers returns, as for any other X client
+            Glx.XSync(Glx.Display, false);
             return true;
         }
 

@@ -16,6 +16,7 @@ namespace Tao.Platform.Windows
         [DllImport("libX11.so.6")] internal static extern int XDefaultScreen(IntPtr display);
         [DllImport("libX11.so.6")] internal static extern IntPtr XLoadQueryFont(IntPtr display, string name);
         [DllImport("libX11.so.6")] internal static extern int XFreeFont(IntPtr display, IntPtr fontStruct);
+        [DllImport("libX11.so.6")] internal static extern int XSync(IntPtr display, bool discard);
 
         [DllImport("libGL.so.1")] internal static extern IntPtr glXChooseVisual(IntPtr display, int screen, int[] attributes);
         [DllImport("libGL.so.1")] internal static extern IntPtr glXCreateContext(IntPtr display, IntPtr visualInfo, IntPtr shareList, bool direct);

@@ -198,7 +198,7 @@ namespace SolriTo.Graphics.Rendering.OpenGl
             fixed (Vertex* vertex = &compMesh.Mesh.Vertices[0])
             fixed (int* index = &compMesh.Mesh.Indices[0])
             {
-                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((int)vertex + DEFAULT_DEPTH_BITS));
+                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((long)vertex + DEFAULT_DEPTH_BITS));
                 Gl.glDrawElements(Gl.GL_TRIANGLES, compMesh.Mesh.Indices.Length, Gl.GL_UNSIGNED_INT, new IntPtr(index));
             }
 
