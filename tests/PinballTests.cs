@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using SolriTo.Graphics.Math;
-using SolriTo.Graphics.Modeling;
 using SolriTo.PinballEngine;
 using Xunit;
 
