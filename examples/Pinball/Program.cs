@@ -106,9 +106,11 @@ namespace SolriTo.Examples
 				foreach( Mesh mesh in model.Meshes )
 					meshes.Add( device.CompileMesh( mesh ) );
 
-			pinball.Start();
-			while( form.Created )
+			for( int frame = 0; form.Created; ++frame )
 			{
+				// the first two frames are slow while Mesa compiles what they draw with: start the clock after them
+				if( frame == 2 )
+					pinball.Start();
 				Application.DoEvents();
 				pinball.Update();
 
