@@ -20,6 +20,7 @@ namespace Tao.Platform.Windows
 
         [DllImport("libGL.so.1")] internal static extern IntPtr glXChooseVisual(IntPtr display, int screen, int[] attributes);
         [DllImport("libGL.so.1")] internal static extern IntPtr glXCreateContext(IntPtr display, IntPtr visualInfo, IntPtr shareList, bool direct);
+        [DllImport("libGL.so.1")] internal static extern void glXDestroyContext(IntPtr display, IntPtr context);
         [DllImport("libGL.so.1")] internal static extern bool glXMakeCurrent(IntPtr display, IntPtr drawable, IntPtr context);
         [DllImport("libGL.so.1")] internal static extern void glXSwapBuffers(IntPtr display, IntPtr drawable);
         [DllImport("libGL.so.1")] internal static extern void glXUseXFont(IntPtr font, int first, int count, int listBase);

@@ -15,6 +15,12 @@ namespace Tao.Platform.Windows
             return windowHandle;
         }
 
+        // The device context is the window itself: nothing to release
+        public static int ReleaseDC(IntPtr windowHandle, IntPtr deviceContext)
+        {
+            return 1;
+        }
+
         public static int ChangeDisplaySettings(ref Gdi.DEVMODE devMode, int flags)
         {
             return DISP_CHANGE_SUCCESSFUL;

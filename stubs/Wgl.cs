@@ -16,6 +16,12 @@ namespace Tao.Platform.Windows
             return Glx.glXCreateContext(Glx.Display, (IntPtr)visualInfo, IntPtr.Zero, true);
         }
 
+        public static bool wglDeleteContext(IntPtr renderingContext)
+        {
+            Glx.glXDestroyContext(Glx.Display, renderingContext);
+            return true;
+        }
+
         public static bool wglMakeCurrent(IntPtr deviceContext, IntPtr renderingContext)
         {
             return Glx.glXMakeCurrent(Glx.Display, deviceContext, renderingContext);

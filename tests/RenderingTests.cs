@@ -79,6 +79,12 @@ namespace SolriTo.Tests
             Assert.True(lit.R > 100 && lit.R == lit.G && lit.G == lit.B, "the grey mesh, not " + lit);
             Assert.Equal(Color.Blue.ToArgb(), shown.GetPixel(5, 5).ToArgb());
 
+            // a light at a position just above the floor reaches it at a grazing angle only
+            LookAt(0, 5, 0, 0, 0, 0, 0, 0, -1);
+            m_device.SetLight(0, new Vector(0, 0.1f, 0), new float[] { 0.5f, 0.5f, 0.5f, 1 }, new float[] { 1, 1, 1, 1 }, new float[] { 0, 0, 0, 1 });
+            floor.Draw();
+            Assert.True(Shown().GetPixel(SIZE / 2, SIZE / 2).R < lit.R, "darker under a grazing light");
+
             m_device.RemoveLight(0);
             m_device.Clear(Color.Blue);
             floor.Draw();

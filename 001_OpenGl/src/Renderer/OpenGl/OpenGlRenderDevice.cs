@@ -26,6 +26,9 @@ namespace SolriTo.Graphics.Rendering.OpenGl
 
         #region Members
 
+        // Window
+        private IntPtr m_hwnd = IntPtr.Zero;
+
         // Device context
         private IntPtr m_hdc = IntPtr.Zero;
 
@@ -84,7 +87,8 @@ namespace SolriTo.Graphics.Rendering.OpenGl
             pfd.dwFlags = Gdi.PFD_DRAW_TO_WINDOW | Gdi.PFD_SUPPORT_OPENGL | Gdi.PFD_DOUBLEBUFFER;
 
             // Retrieve the OS graphical device context
-            m_hdc = User.GetDC(form.Handle);
+            m_hwnd = form.Handle;
+            m_hdc = User.GetDC(m_hwnd);
 
             // Select the pixel format
             Gdi.SetPixelFormat(m_hdc, Gdi.ChoosePixelFormat(m_hdc, ref pfd), ref pfd);
@@ -134,6 +138,11 @@ namespace SolriTo.Graphics.Rendering.OpenGl
         
         public void Uninitialize()
         {
+            // Release the rendering context and the device context
+            Wgl.wglMakeCurrent(IntPtr.Zero, IntPtr.Zero);
+            Wgl.wglDeleteContext(m_hrc);
+            User.ReleaseDC(m_hwnd, m_hdc);
+
             // Restore the display mode
             User.ChangeDisplaySettings(IntPtr.Zero, 0);
         }
@@ -327,7 +336,8 @@ namespace SolriTo.Graphics.Rendering.OpenGl
             Gl.glLightfv(lightId, Gl.GL_POSITION, new float[] { 
                 position.X, 
                 position.Y, 
-                position.Z 
+                position.Z,
+                1.0f
             });
             
             Gl.glLightfv(Gl.GL_LIGHT0 + index, Gl.GL_AMBIENT, ambient);
