@@ -33,6 +33,7 @@ namespace SolriTo.Tests
             Assert.Equal(32, a ^ b);
             Assert.True(new Vector(1, 0, 0) % new Vector(0, 1, 0) == new Vector(0, 0, 1));
             Assert.False(a == b);
+            Assert.Equal(a.GetHashCode(), new Vector(1, 2, 3).GetHashCode());
 
             Vector c = new Vector(3, 0, 4);
             Assert.Equal(5, c.Length);

@@ -142,14 +142,14 @@ namespace SolriTo.Graphics.Math {
     /// </summary>
     /// <param name="o">Vector 2</param>
     public override bool Equals( object o ) {
-      return ( this == (Vector)o );
+      return ( this == ( o as Vector ) );
     }
 
     /// <summary>
-    /// I'm just getting it to compile properly
+    /// Hash code of the coordinates, the same for equal vectors
     /// </summary>
     public override int GetHashCode() {
-      return base.GetHashCode( );
+      return m_x.GetHashCode( ) ^ ( m_y.GetHashCode( ) << 10 ) ^ ( m_z.GetHashCode( ) << 20 );
     }
 
     /// <summary>
