@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using SolriTo.Graphics.Math;
 using SolriTo.Graphics.Modeling;
@@ -42,6 +43,25 @@ namespace SolriTo.Tests
             Assert.Equal(new float[] { 0, 1 }, new float[] { model.Bones[0].AnimationKeys[0].Time, model.Bones[0].AnimationKeys[1].Time });
             Assert.True(model.Bones[0].AnimationKeys[1].Scale == new Vector(3, 3, 3));
             Assert.True(model.BoundingBox.Min == new Vector(-2, -2, -2) && model.BoundingBox.Max == new Vector(12, 4, 4));
+
+            // a bone with one position key and two rotation keys: the second key turns the child by 90 degrees
+            string file = Path.GetTempFileName();
+            try
+            {
+                List<string> lines = new List<string>(File.ReadAllLines(Path.Combine("Data", "model.txt")));
+                lines[49] = "1";
+                lines.RemoveAt(51);
+                lines[53] = "25 0 0 1.5707964";
+                File.WriteAllLines(file, lines);
+                model = Ms3dAsciiReader.GetInstance().ReadFile(file);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+            Assert.Equal(1, model.Bones[1].AnimationKeys[1].Time, 5);
+            model.AdvanceToTime(1);
+            MathTests.AssertNear(new Vector(13, 9, 0), model.FindMesh("Arm").Vertices[2].TransformedPosition);
         }
 
         [Fact]

@@ -202,9 +202,15 @@ namespace SolriTo.Graphics.Modeling {
 				
 				//rotation keyframes
 				int rotationKeyCount = int.Parse(reader.ReadLine().Trim());
+				if (rotationKeyCount > positionKeyCount)
+					Array.Resize(ref keys, rotationKeyCount);
 				for (int j = 0; j < rotationKeyCount; ++j) {
 					line = reader.ReadLine().Split(' ');
 					
+					if (keys[j] == null) {
+						keys[j] = new AnimationKey();
+						keys[j].m_time = float.Parse(line[0], NUMBER_FORMAT);
+					}
 					keys[j].m_rotation = new Math.Vector(float.Parse(line[1], NUMBER_FORMAT), float.Parse(line[2], NUMBER_FORMAT), float.Parse(line[3], NUMBER_FORMAT));
 				}
 				
@@ -278,8 +284,9 @@ namespace SolriTo.Graphics.Modeling {
 					key.m_time = (key.m_time - 1) / DEFAULT_FPS;
 		}
 		public Model ReadFile(string filename) {
+			StreamReader reader = null;
 			try {
-				StreamReader reader = new StreamReader(filename);
+				reader = new StreamReader(filename);
 	
 				Model model = new Model();
 	
@@ -343,7 +350,10 @@ namespace SolriTo.Graphics.Modeling {
 				model.InitBones();
 				
 				return model;
-			} catch { }
+			} catch {
+				if (reader != null)
+					reader.Close();
+			}
 			
 			return null;
 		}
