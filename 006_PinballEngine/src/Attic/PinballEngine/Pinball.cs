@@ -77,7 +77,7 @@ namespace SolriTo.PinballEngine
 		private void ApplyGravity()
 		{
 			foreach( Ball ball in this.m_balls )
-				ball.Velocity += m_counter.TimeElapsed *this.m_gravity;
+				ball.Velocity += m_counter.TimeElapsed*this.m_timeScaling *this.m_gravity;
 		}
 
 		private void UpdateBallsPosition()
@@ -176,7 +176,7 @@ namespace SolriTo.PinballEngine
 		private void ProcessCollisions()
 		{
 			foreach( Ball ball in this.m_balls )
-				CollideBallWithWorld( ball, m_counter.TimeElapsed, new Hashtable(), 0 );
+				CollideBallWithWorld( ball, m_counter.TimeElapsed*this.m_timeScaling, new Hashtable(), 0 );
 		}
 
 		public void Initialize()
@@ -197,13 +197,13 @@ namespace SolriTo.PinballEngine
 		public void PreUpatePinballItems()
 		{
 			foreach( PinballItem item in this.m_items.Values )
-				item.PreFrameUpdate( this.m_counter.TimeElapsed );
+				item.PreFrameUpdate( this.m_counter.TimeElapsed*this.m_timeScaling );
 		}
 
 		public void PostUpdatePinballItems()
 		{
 			foreach( PinballItem item in this.m_items.Values )
-				item.PostFrameUpdate( this.m_counter.TimeElapsed );
+				item.PostFrameUpdate( this.m_counter.TimeElapsed*this.m_timeScaling );
 		}
 
 		private void UpdateCounter()
