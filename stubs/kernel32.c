@@ -1,6 +1,6 @@
 /* Stand-in for Windows' kernel32.dll: only QueryPerformanceCounter and QueryPerformanceFrequency,
    which SolriTo.PinballEngine's PerformanceCounter calls, counting nanoseconds of a monotonic clock.
-   Built by 006_PinballEngine/SolriTo.PinballEngine.csproj; SolriTo.PinballEngine.dll.config sends
+   Built by SolriTo.PinballEngine/SolriTo.PinballEngine.csproj; SolriTo.PinballEngine.dll.config sends
    Mono's kernel32.dll calls here. */
 #include <time.h>
 

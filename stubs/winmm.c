@@ -2,7 +2,7 @@
    the commands that SolriTo.PinballEngine's SoundPlayer sends (open, play, status mode, stop, close).
    It plays nothing: it keeps each alias's file and mode, and writes each command it gets to standard
    error. A WAV file played without repeat is stopped once its length, from its header, has passed.
-   Built by 006_PinballEngine/SolriTo.PinballEngine.csproj as libwinmm.so, which Mono finds by name. */
+   Built by SolriTo.PinballEngine/SolriTo.PinballEngine.csproj as libwinmm.so, which Mono finds by name. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
