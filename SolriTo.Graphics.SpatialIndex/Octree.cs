@@ -481,9 +481,9 @@ namespace SolriTo.Graphics.SpatialIndex
 			{
 				OctreeNode parent = new OctreeNode();
 				parent.m_box = new BoundingBox();
-				parent.m_childs = new OctreeNode[8];
+				parent.m_childs = new OctreeNode[CHILD_COUNT];
 
-				for (int i=0; i<8; i++)
+				for (int i=0; i<CHILD_COUNT; i++)
 				{
 					parent.m_childs[i] = i == rootIndex ? this : new OctreeNode();
 					parent.m_childs[i].m_parent = parent;
@@ -500,7 +500,7 @@ namespace SolriTo.Graphics.SpatialIndex
 		public OctreeNode GetChildAt(Vector pt)
 		{
 			if (m_childs != null)
-				for (int i=0; i<8; i++)
+				for (int i=0; i<CHILD_COUNT; i++)
 					if (m_childs[i].BoundingBox.IsPointInside(pt))
 						return m_childs[i];
 			return null;
@@ -509,7 +509,7 @@ namespace SolriTo.Graphics.SpatialIndex
 		public OctreeNode GetChildAt(BoundingBox box)
 		{
 			if (m_childs != null)
-				for (int i=0; i<8; i++)
+				for (int i=0; i<CHILD_COUNT; i++)
 					if (m_childs[i].BoundingBox.IsPointInside(box.Min) && m_childs[i].BoundingBox.IsPointInside(box.Max))
 						return m_childs[i];
 			return null;
@@ -519,9 +519,9 @@ namespace SolriTo.Graphics.SpatialIndex
 		{
 			if (m_childs == null)
 			{
-				m_childs = new OctreeNode[8];
+				m_childs = new OctreeNode[CHILD_COUNT];
 				float width = m_box.Width/2;
-				for (int i=0; i<8; i++)
+				for (int i=0; i<CHILD_COUNT; i++)
 				{
 					m_childs[i] = new OctreeNode();
 					m_childs[i].m_parent = this;
