@@ -207,7 +207,7 @@ namespace SolriTo.Graphics.Rendering.OpenGl
             fixed (Vertex* vertex = &compMesh.Mesh.Vertices[0])
             fixed (int* index = &compMesh.Mesh.Indices[0])
             {
-                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((long)vertex + DEFAULT_DEPTH_BITS));
+                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((long)vertex + (long)Marshal.OffsetOf(typeof(Vertex), "m_transTexCoordU")));
                 Gl.glDrawElements(Gl.GL_TRIANGLES, compMesh.Mesh.Indices.Length, Gl.GL_UNSIGNED_INT, new IntPtr(index));
             }
 
@@ -331,9 +331,7 @@ namespace SolriTo.Graphics.Rendering.OpenGl
 
         public void SetLight(int index, Vector position, float[] ambient, float[] diffuse, float[] specular)
         {
-            int lightId = Gl.GL_LIGHT0 + index;
-
-            Gl.glLightfv(lightId, Gl.GL_POSITION, new float[] { 
+            Gl.glLightfv(Gl.GL_LIGHT0 + index, Gl.GL_POSITION, new float[] { 
                 position.X, 
                 position.Y, 
                 position.Z,
