@@ -88,7 +88,7 @@ namespace SolriTo.Graphics.Modeling {
 					if (vertex.m_boneIndex == -1)
 						continue;
 
-					Math.Matrix inverse = (Math.Matrix) m_absolute[vertex.m_boneIndex];
+					Math.Matrix inverse = m_absolute[vertex.m_boneIndex];
 					vertex.m_x -= inverse.M14;
 					vertex.m_y -= inverse.M24;
 					vertex.m_z -= inverse.M34;

@@ -8,7 +8,7 @@ namespace SolriTo.Graphics.Modeling {
 		#region Fields
 		private static Ms3dAsciiReader m_instance = null;
 		
-		private readonly System.Globalization.NumberFormatInfo NUMBER_FORMAT = CultureInfo.InvariantCulture.NumberFormat;
+		private readonly NumberFormatInfo NUMBER_FORMAT = CultureInfo.InvariantCulture.NumberFormat;
 		
 		// file header
 		private const string MS3D_ASCII_HEADER = "// MilkShape 3D ASCII";
@@ -161,7 +161,7 @@ namespace SolriTo.Graphics.Modeling {
 		private void ReadBones(Model model, StreamReader reader, int count) {
 			model.m_bones = new Bone[count];
 			
-			string[] parents = new string[count];
+			string[] names = new string[count];
 			
 			for (int i = 0; i < count; ++i) {
 				Bone bone = new Bone();
@@ -169,13 +169,13 @@ namespace SolriTo.Graphics.Modeling {
 				string[] line;
 
 				//name
-				parents[i] = reader.ReadLine();
+				names[i] = reader.ReadLine();
 				
 				//parent
 				string parent = reader.ReadLine();
 				if (parent != "") {
 					for (int j = 0; j < i; ++j)
-						if (parents[j] == parent)
+						if (names[j] == parent)
 							bone.m_parentIndex = j;
 				}
 					
@@ -238,10 +238,10 @@ namespace SolriTo.Graphics.Modeling {
 				if (coords.Length == 2) {
 					model.m_box = new Math.BoundingBox();
 					
-					string[] temp1 = coords[0].Split(' ');
-					string[] temp2 = coords[1].Split(' ');
-					model.m_box.Min.Set(float.Parse(temp1[0], NUMBER_FORMAT), float.Parse(temp1[1], NUMBER_FORMAT), float.Parse(temp1[2], NUMBER_FORMAT));
-					model.m_box.Max.Set(float.Parse(temp2[0], NUMBER_FORMAT), float.Parse(temp2[1], NUMBER_FORMAT), float.Parse(temp2[2], NUMBER_FORMAT));
+					string[] min = coords[0].Split(' ');
+					string[] max = coords[1].Split(' ');
+					model.m_box.Min.Set(float.Parse(min[0], NUMBER_FORMAT), float.Parse(min[1], NUMBER_FORMAT), float.Parse(min[2], NUMBER_FORMAT));
+					model.m_box.Max.Set(float.Parse(max[0], NUMBER_FORMAT), float.Parse(max[1], NUMBER_FORMAT), float.Parse(max[2], NUMBER_FORMAT));
 				}
 			}
 		}
