@@ -28,8 +28,8 @@ namespace SolriTo.Graphics.Math {
     public static float IntersectRayAndPlane( Vector origin, Vector direction, Vector normal, Vector point ) {
       float d = -( normal ^ point );
       float distfromorigin = ( normal ^ origin ) + d;
-      float capital = normal ^ direction;
-      return -( distfromorigin / capital );
+      float denominator = normal ^ direction;
+      return -( distfromorigin / denominator );
     }
 
     /// <summary>
