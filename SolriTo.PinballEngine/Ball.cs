@@ -1,7 +1,6 @@
 using System;
 using SolriTo.Graphics.Math;
 using SolriTo.Graphics.Modeling;
-using SolriTo;
 
 namespace SolriTo.PinballEngine
 {
@@ -116,7 +115,7 @@ namespace SolriTo.PinballEngine
 			return result;
 		}
 
-		public bool CollideWithStaticMesh( SolriTo.Graphics.Modeling.Mesh mesh, float frameTime, ref float bestTime, ref Vector bestNormal, ref Vector bestPoint )
+		public bool CollideWithStaticMesh( Mesh mesh, float frameTime, ref float bestTime, ref Vector bestNormal, ref Vector bestPoint )
 		{
 			bool result = false;
 			Vector frameVelocity = this.m_velocity * frameTime;
