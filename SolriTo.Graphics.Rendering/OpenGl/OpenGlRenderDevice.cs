@@ -22,6 +22,9 @@ namespace SolriTo.Graphics.Rendering.OpenGl
 
         const int DEFAULT_DEPTH_BITS = 32;
 
+        // Byte offset in a Vertex of the transformed texture coordinates, normal and position that are drawn
+        static readonly long TRANSFORMED_VERTEX_OFFSET = (long)Marshal.OffsetOf(typeof(Vertex), "m_transTexCoordU");
+
         #endregion
 
         #region Members
@@ -207,7 +210,7 @@ namespace SolriTo.Graphics.Rendering.OpenGl
             fixed (Vertex* vertex = &compMesh.Mesh.Vertices[0])
             fixed (int* index = &compMesh.Mesh.Indices[0])
             {
-                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((long)vertex + (long)Marshal.OffsetOf(typeof(Vertex), "m_transTexCoordU")));
+                Gl.glInterleavedArrays(Gl.GL_T2F_N3F_V3F, sizeof(Vertex), new IntPtr((long)vertex + TRANSFORMED_VERTEX_OFFSET));
                 Gl.glDrawElements(Gl.GL_TRIANGLES, compMesh.Mesh.Indices.Length, Gl.GL_UNSIGNED_INT, new IntPtr(index));
             }
 
